@@ -2,10 +2,10 @@
  * One test a job through the host's World, then the rules the jobs rest on. The plugin loads once;
  * each test builds its stones at their own spot and puts back any setting it changes.
  */
-using System;
 using System.IO;
 using System.Linq;
 using BepInEx.Configuration;
+using HarmonyLib;
 using Host;
 using phantomviking;
 using UnityEngine;
@@ -53,20 +53,6 @@ public class StoneTests
         return stone;
     }
 
-    private static void With<T>(ConfigEntry<T> entry, T value, Action body)
-    {
-        T old = entry.Value;
-        entry.Value = value;
-        try
-        {
-            body();
-        }
-        finally
-        {
-            entry.Value = old;
-        }
-    }
-
     [Fact]
     public void Load_WritesTheSixSettingsAndReadsTheStoredOne()
     {
@@ -74,6 +60,7 @@ public class StoneTests
         Assert.All(new[] { "LureRadius = 5", "RequireCosts = True", "RequireFuel = True", "FuelItemPrefab = Resin", "FuelConsumePerMinute = 0.0166", "MaxFuel = 3" }, line => Assert.Contains(line, file));
         Assert.Equal(3f, ConfigData.MaxFuel.Value);
         Assert.Equal(new[] { "Phantom Viking's Presence", "Inspect" }, World.m_plugins);
+        Assert.True(Harmony.HasAnyPatches("com.yourname.phantomviking"));
     }
 
     [Fact]
@@ -84,6 +71,7 @@ public class StoneTests
         Assert.False(prefab.activeInHierarchy);
         Assert.Null(prefab.GetComponent<PrivateArea>());
         Assert.Null(prefab.GetComponent<EffectArea>());
+        Assert.NotNull(prefab.GetComponent<PhantomVikingMono>());
         Assert.Equal("Phantom Viking's Presence", prefab.GetComponent<GuidePoint>().m_text.m_topic);
         Assert.All(new[] { "PhantomViking_EnabledEffect", "PhantomViking_Model", "PhantomViking_AreaMarker" }, name => Assert.NotNull(Utils.FindChild(prefab.transform, name)));
     }
@@ -114,6 +102,7 @@ public class StoneTests
         Piece piece = Plugin.piecePrefab.GetComponent<Piece>();
         Assert.Equal("Phantom Viking's Presence", piece.m_name);
         Assert.Equal(Piece.PieceCategory.Misc, piece.m_category);
+        Assert.StartsWith("Simulates", piece.m_description);
         Assert.Single(Hammer.m_shared.m_buildPieces.m_pieces, prefab => prefab == Plugin.piecePrefab);
         int[] before = Costs.Select(Bag.CountItems).ToArray();
         Build(-40f);
@@ -181,22 +170,25 @@ public class StoneTests
     public void Interact_FullHoldAltUnknownFuelAndFuelOff()
     {
         PhantomVikingMono stone = Build(-120f);
-        Zdo(stone).Set("fuel", 3f);
         Bag.AddItem("$item_resin", 1);
+        Assert.False(stone.Interact(Player, true, false) || stone.Interact(Player, false, true));
+        Zdo(stone).Set("fuel", 3f);
         Assert.False(Use(stone));
         Assert.Equal("Lure Stone is full", MessageHud.m_shown);
-        Assert.False(stone.Interact(Player, true, false) || stone.Interact(Player, false, true));
         Assert.Equal(1, Bag.CountItems("$item_resin"));
         Assert.False(Zdo(stone).GetBool("enabled", false));
-        With(ConfigData.FuelItemPrefab, "Nothing", () => Use(stone));
+        ConfigData.FuelItemPrefab.Value = "Nothing";
+        Use(stone);
+        ConfigData.FuelItemPrefab.Value = "Resin";
         Assert.True(Zdo(stone).GetBool("enabled", false));
-        Zdo(stone).Set("fuel", 0f);
-        With(ConfigData.RequireFuel, false, () =>
-        {
-            Assert.True(stone.IsActive());
-            Assert.Equal("Phantom Viking's Presence (Active)\n[<color=yellow><b>E</b></color>] Deactivate", stone.GetHoverText());
-        });
         Bag.RemoveItem("$item_resin", 1);
+        Zdo(stone).Set("fuel", 0f);
+        ConfigData.RequireFuel.Value = false;
+        bool active = stone.IsActive();
+        string hover = stone.GetHoverText();
+        ConfigData.RequireFuel.Value = true;
+        Assert.True(active);
+        Assert.Equal("Phantom Viking's Presence (Active)\n[<color=yellow><b>E</b></color>] Deactivate", hover);
     }
 
     [Fact]
@@ -250,6 +242,7 @@ public class StoneTests
     public void Hover_ShowsStatusFuelUseKeyAndFuelName()
     {
         PhantomVikingMono stone = FuelledAndOn(Build(-180f));
+        Time.Advance(60f);
         Assert.Equal("Phantom Viking's Presence: Active\nFuel: 1/3\n[<color=yellow><b>E</b></color>] Add Resin or Deactivate", stone.GetHoverText());
     }
 

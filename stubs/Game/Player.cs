@@ -3,6 +3,7 @@
  * words, child lookup, and a creature spawner that spawns only while a player is in range.
  */
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -97,13 +98,10 @@ public class Player : Humanoid
     {
         if (!InPlaceMode()) return null;
         Piece piece = m_rightItem.m_shared.m_buildPieces.m_pieces[index].GetComponent<Piece>();
-        foreach (Piece.Requirement requirement in piece.m_resources)
+        if (piece.m_resources.Any(requirement => GetInventory().CountItems(requirement.m_resItem.m_itemData.m_shared.m_name) < requirement.m_amount))
         {
-            if (GetInventory().CountItems(requirement.m_resItem.m_itemData.m_shared.m_name) < requirement.m_amount)
-            {
-                Message(MessageHud.MessageType.Center, "Missing requirements");
-                return null;
-            }
+            Message(MessageHud.MessageType.Center, "Missing requirements");
+            return null;
         }
         foreach (Piece.Requirement requirement in piece.m_resources) GetInventory().RemoveItem(requirement.m_resItem.m_itemData.m_shared.m_name, requirement.m_amount);
         GameObject placed = Object.Instantiate(ZNetScene.instance.GetPrefab(piece.name));
