@@ -45,7 +45,7 @@ namespace BepInEx.Configuration
             m_stored = Read();
             foreach (ConfigEntryBase entry in m_entries)
             {
-                if (m_stored.TryGetValue((entry.m_section, entry.m_key), out string text) && entry.Load(text)) Changed();
+                if (m_stored.TryGetValue((entry.m_section, entry.m_key), out string text) && entry.Load(text)) SettingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
