@@ -171,22 +171,23 @@ public class StoneTests
     {
         PhantomVikingMono stone = Build(-120f);
         Bag.AddItem("$item_resin", 1);
-        Assert.False(stone.Interact(Player, true, false) || stone.Interact(Player, false, true));
+        Assert.False(stone.Interact(Player, true, false));
+        Assert.True(stone.Interact(Player, false, true) && Zdo(stone).GetBool("enabled", false));
         Zdo(stone).Set("fuel", 3f);
         Assert.False(Use(stone));
         Assert.Equal("Lure Stone is full", MessageHud.m_shown);
         Assert.Equal(1, Bag.CountItems("$item_resin"));
-        Assert.False(Zdo(stone).GetBool("enabled", false));
         ConfigData.FuelItemPrefab.Value = "Nothing";
         Use(stone);
         ConfigData.FuelItemPrefab.Value = "Resin";
-        Assert.True(Zdo(stone).GetBool("enabled", false));
-        Bag.RemoveItem("$item_resin", 1);
+        Assert.False(Zdo(stone).GetBool("enabled", false));
         Zdo(stone).Set("fuel", 0f);
         ConfigData.RequireFuel.Value = false;
+        Use(stone);
         bool active = stone.IsActive();
         string hover = stone.GetHoverText();
         ConfigData.RequireFuel.Value = true;
+        Bag.RemoveItem("$item_resin", 1);
         Assert.True(active);
         Assert.Equal("Phantom Viking's Presence (Active)\n[<color=yellow><b>E</b></color>] Deactivate", hover);
     }
@@ -195,6 +196,9 @@ public class StoneTests
     public void FuelDrain_OneFuelLastsAboutAnHour()
     {
         PhantomVikingMono stone = FuelledAndOn(Build(-140f));
+        Use(stone);
+        Time.Advance(60 * 60f);
+        Use(stone);
         Time.Advance(59 * 60f);
         Assert.True(stone.IsActive());
         Time.Advance(2 * 60f);

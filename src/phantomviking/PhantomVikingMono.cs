@@ -1,6 +1,6 @@
 /*
  * Runs on each placed stone: keeps its on/off flag, fuel and last-drain time in the networked ZDO,
- * drains fuel on the owner every two seconds, and shows the active state through glow, lights and
+ * drains fuel on the owner every 2 s while on, and shows the active state through glow, lights and
  * an area marker. Players interact to add one fuel or to toggle, and each request goes through an
  * RPC that only the ZDO owner applies. The range patch scans the static Instances list, so a stone
  * counts only between Awake and OnDestroy.
@@ -69,6 +69,8 @@ namespace phantomviking
 
         private void UpdateFuel()
         {
+            // Every peer refreshes its visuals, as only the owner applies the RPCs and the drain.
+            UpdateVisuals();
             // Only the owner writes fuel, so peers never drain the same stone twice.
             if (!_nview.IsOwner() || !ConfigData.RequireFuel.Value) return;
 
@@ -84,11 +86,11 @@ namespace phantomviking
 
             // Example with the default 0.0166 per minute: two seconds gives 2 × 0.0166 / 60 ≈
             // 0.00055 fuel, so one unit lasts about an hour.
-            float consumed = (float)(secondsDiff * consumePerSecond);
+            float consumed = _nview.GetZDO().GetBool("enabled", false) ? (float)(secondsDiff * consumePerSecond) : 0f;
             float newFuel = fuel - consumed;
             if (newFuel < 0) newFuel = 0;
 
-            // Storing a new stamp each tick charges every elapsed second exactly once.
+            // A new stamp each tick, even while off, charges every second spent on exactly once.
             _nview.GetZDO().Set("fuel", newFuel);
             _nview.GetZDO().Set("lastTime", ZNet.instance.GetTime().Ticks);
 
@@ -105,12 +107,12 @@ namespace phantomviking
         }
 
         /// <summary>
-        /// A player carrying at least one fuel item always refuels; otherwise, or when fuel is off
-        /// or the fuel name is unknown, the press toggles the stone.
+        /// A plain press by a player carrying at least one fuel item refuels; an alt press toggles
+        /// the stone, as does any press without fuel, with fuel off or with an unknown fuel name.
         /// </summary>
         public bool Interact(Humanoid user, bool hold, bool alt)
         {
-            if (hold || alt) return false;
+            if (hold) return false;
 
             bool hasFuelInInventory = false;
             GameObject fuelPrefab = ConfigData.RequireFuel.Value ? ObjectDB.instance.GetItemPrefab(ConfigData.FuelItemPrefab.Value) : null;
@@ -124,7 +126,7 @@ namespace phantomviking
                 }
             }
 
-            if (!hasFuelInInventory)
+            if (!hasFuelInInventory || alt)
             {
                 _nview.InvokeRPC("RPC_ToggleActive");
                 return true;
