@@ -89,10 +89,10 @@ namespace phantomviking
                 __instance.m_prefabs.Add(Plugin.piecePrefab);
 
                 // Cache the new prefab under its hashed name so spawning works
-                var f_namedPrefabs = __instance.GetType().GetField("m_namedPrefabs", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (f_namedPrefabs != null)
+                var namedPrefabsField = __instance.GetType().GetField("m_namedPrefabs", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (namedPrefabsField != null)
                 {
-                    var namedPrefabs = f_namedPrefabs.GetValue(__instance) as Dictionary<int, GameObject>;
+                    var namedPrefabs = namedPrefabsField.GetValue(__instance) as Dictionary<int, GameObject>;
                     if (namedPrefabs != null)
                     {
                         // The lookup key is the stable hash of the name PhantomViking_stone; an

@@ -18,10 +18,10 @@ namespace phantomviking.Patch
 
             float lureRadius = ConfigData.LureRadius.Value;
             // Use manager list of all instances to avoid Object.FindObjectsOfType allocation overhead!
-            foreach (var q in PhantomVikingMono.Instances)
+            foreach (var stone in PhantomVikingMono.Instances)
             {
-                if (q == null || !q.IsActive()) continue;
-                float distance = Vector3.Distance(point, q.transform.position);
+                if (stone == null || !stone.IsActive()) continue;
+                float distance = Vector3.Distance(point, stone.transform.position);
                 if (distance <= lureRadius)
                 {
                     __result = true;
