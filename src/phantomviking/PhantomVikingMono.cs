@@ -149,11 +149,11 @@ namespace phantomviking
             if (itemDrop == null) return false;
             string name = itemDrop.m_itemData.m_shared.m_name;
 
-            if (user.GetInventory().CountItems(itemDrop.m_itemData.m_shared.m_name) > 0)
+            if (user.GetInventory().CountItems(name) > 0)
             {
                 // The item leaves the local inventory before the RPC, which adds exactly one unit
                 // on the owner.
-                user.GetInventory().RemoveItem(itemDrop.m_itemData.m_shared.m_name, 1);
+                user.GetInventory().RemoveItem(name, 1);
                 user.Message(MessageHud.MessageType.Center, "Added 1 " + Localization.instance.Localize(name), 0, null);
 
                 _nview.InvokeRPC("RPC_AddFuel");
